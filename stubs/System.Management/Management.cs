@@ -1,7 +1,7 @@
 // A small working stand-in for WMI (System.Management), for Mono on Linux: Mono's own
 // ManagementObjectSearcher throws NotImplementedException, and NuGet's System.Management is
 // Windows-only. It holds only what the custom actions call, and answers a query on the one class
-// they ask for, Win32_ComputerSystem, with this machine and the user this process runs as.
+// they ask for, Win32_ComputerSystem, with the user this process runs as, written DOMAIN\name.
 using System;
 using System.Collections.Generic;
 

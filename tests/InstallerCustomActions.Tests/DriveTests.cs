@@ -13,6 +13,7 @@ public class DriveTests : IDisposable
 {
     const string DriverUtility = @"C:\Program Files\Freedom Scientific\Utilities\DriverUtility.exe";
     const string ThirdParty = @"C:\Program Files\Freedom Scientific\Shared\Drivers\Braille\1.0\ThirdParty\";
+    static readonly string DriverUtilityTree = DriverUtility.Replace('\\', '/');
 
     readonly string previousDirectory = Environment.CurrentDirectory;
     readonly string drive = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -40,15 +41,14 @@ public class DriveTests : IDisposable
     // As run.sh lays it out: the program in the folder tree, linked from the one name that Mono looks up first.
     static void PutDriverUtility()
     {
-        string tree = DriverUtility.Replace('\\', '/');
-        Directory.CreateDirectory(Path.GetDirectoryName(tree));
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DriverUtility.exe"), tree);
-        Process.Start("chmod", $"+x \"{tree}\"").WaitForExit();
-        Process.Start("ln", $"-s \"{tree}\" \"{DriverUtility}\"").WaitForExit();
+        Directory.CreateDirectory(Path.GetDirectoryName(DriverUtilityTree));
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DriverUtility.exe"), DriverUtilityTree);
+        Process.Start("chmod", $"+x \"{DriverUtilityTree}\"").WaitForExit();
+        Process.Start("ln", $"-s \"{DriverUtilityTree}\" \"{DriverUtility}\"").WaitForExit();
     }
 
     static string[] RegisteredDrivers() =>
-        File.ReadAllLines(Path.Combine(Path.GetDirectoryName(DriverUtility.Replace('\\', '/')), "drivers.txt"));
+        File.ReadAllLines(Path.Combine(Path.GetDirectoryName(DriverUtilityTree), "drivers.txt"));
 
     static void PutLeftovers()
     {
