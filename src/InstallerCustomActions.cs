@@ -177,8 +177,8 @@ namespace OrbitReader20.Install
             driverUtilityInfo.UseShellExecute = false;
             driverUtilityInfo.FileName = @"C:\Program Files\Freedom Scientific\Utilities\DriverUtility.exe";
             driverUtilityInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            // Registers the driver; errors from the tool are swallowed, so Install succeeds and
-            // base.Install still runs even if registration failed.
+            // Registers the driver; when the tool can't be started, Install fails so the install
+            // host rolls back instead of reporting success.
             driverUtilityInfo.Arguments = "/type b /action a /d OrbitReader20 /n OR20 /l OrbitReader20 /p USB /default";
             try
             {
@@ -187,7 +187,10 @@ namespace OrbitReader20.Install
                     process.WaitForExit();
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                throw new InstallException("The driver utility could not be started.", e);
+            }
             
             // Base install runs after the tool so nested installers see the driver already
             // registered.
@@ -260,16 +263,19 @@ namespace OrbitReader20.Install
             // The interactive user is read from WMI because the installer may run under another
             // account, where the current process identity would not name the logged-on user.
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_ComputerSystem");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
 
             string computername = string.Empty;
-            // Only the last row is kept; Win32_ComputerSystem normally yields one row per machine.
-            foreach (ManagementObject queryObj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+            using (ManagementObjectCollection queryObjects = searcher.Get())
             {
-                // UserName is null when nobody is logged on interactively; Convert.ToString then
-                // gives an empty string, so username below ends up empty and the paths point under
-                // C:\Users\ directly.
-                computername = Convert.ToString(queryObj["UserName"]);
+                // Only the last row is kept; Win32_ComputerSystem normally yields one row per machine.
+                foreach (ManagementObject queryObj in queryObjects)
+                {
+                    // UserName is null when nobody is logged on interactively; Convert.ToString then
+                    // gives an empty string, so username below ends up empty and the paths point under
+                    // C:\Users\ directly.
+                    computername = Convert.ToString(queryObj["UserName"]);
+                }
             }
 
             // Strips the domain part, e.g. "DOMAIN\jdoe" gives "jdoe"; with no backslash

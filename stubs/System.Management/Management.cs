@@ -3,7 +3,9 @@
 // Windows-only. It holds only what the custom actions call, and answers a query on the one class
 // they ask for, Win32_ComputerSystem, with the user this process runs as, written DOMAIN\name.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 
 namespace System.Management
 {
@@ -36,7 +38,24 @@ namespace System.Management
         public object this[string propertyName] => properties[propertyName];
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectCollection : IEnumerable, IDisposable
+    {
+        private readonly ManagementObject[] objects;
+
+        internal ManagementObjectCollection(ManagementObject[] objects)
+        {
+            this.objects = objects;
+        }
+
+        public IEnumerator GetEnumerator() => objects.GetEnumerator();
+
+        // The stand-in holds no WMI handles, so there is nothing to release.
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObjectSearcher : Component
     {
         private readonly ObjectQuery query;
 
@@ -45,7 +64,7 @@ namespace System.Management
             this.query = query;
         }
 
-        public ManagementObject[] Get()
+        public ManagementObjectCollection Get()
         {
             string queryString = query.QueryString;
             string className = queryString.Substring(queryString.LastIndexOf(" FROM ", StringComparison.OrdinalIgnoreCase) + 6).Trim();
@@ -57,7 +76,7 @@ namespace System.Management
             {
                 { "UserName", Environment.UserDomainName + @"\" + Environment.UserName },
             };
-            return new[] { new ManagementObject(computerSystem) };
+            return new ManagementObjectCollection(new[] { new ManagementObject(computerSystem) });
         }
     }
 }

@@ -111,9 +111,9 @@ public class DriveTests : IDisposable
     }
 
     [Fact]
-    public void InstallCompletesWithoutTheDriverUtility()
+    public void InstallFailsWithoutTheDriverUtility()
     {
-        Install();
+        Assert.Throws<InstallException>(() => Install());
     }
 
     [Fact]
