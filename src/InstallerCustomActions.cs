@@ -264,7 +264,7 @@ namespace OrbitReader20.Install
             // account, where the current process identity would not name the logged-on user.
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_ComputerSystem");
 
-            string computername = string.Empty;
+            string domainUserName = string.Empty;
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
             using (ManagementObjectCollection queryObjects = searcher.Get())
             {
@@ -274,13 +274,13 @@ namespace OrbitReader20.Install
                     // UserName is null when nobody is logged on interactively; Convert.ToString then
                     // gives an empty string, so username below ends up empty and the paths point under
                     // C:\Users\ directly.
-                    computername = Convert.ToString(queryObj["UserName"]);
+                    domainUserName = Convert.ToString(queryObj["UserName"]);
                 }
             }
 
             // Strips the domain part, e.g. "DOMAIN\jdoe" gives "jdoe"; with no backslash
             // LastIndexOf returns -1 and the whole string is kept.
-            string username = computername.Substring(computername.LastIndexOf(@"\") + 1);
+            string username = domainUserName.Substring(domainUserName.LastIndexOf(@"\") + 1);
 
             // Profile folders are assumed to live under C:\Users\ and to be named after the
             // account; a renamed or relocated profile is missed and its files stay.
